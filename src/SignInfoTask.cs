@@ -23,10 +23,10 @@ namespace BelnoZo.BuildTasks
             // password.
             var pfxPassword = File.ReadAllText(Path.Combine(InstallerWin, "signing", "password.txt")).Trim();
 
-            var signCert = new X509Certificate2();
             // PersistKeySet keeps the private key in the machine key store after the task ends, so
-            // signing tools can use it by thumbprint.
-            signCert.Import(CertPath, pfxPassword, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
+            // signing tools can use it by thumbprint. .NET loads a certificate only through this
+            // constructor; Import throws PlatformNotSupportedException there.
+            var signCert = new X509Certificate2(CertPath, pfxPassword, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
             // The parameterless store is the current user's personal store.
             var store = new X509Store();
             store.Open(OpenFlags.MaxAllowed);

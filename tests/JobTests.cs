@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using System.Xml.Linq;
 using Xunit;
 
@@ -97,6 +98,29 @@ namespace BelnoZo.BuildTasks.Tests
             Assert.True(task.Execute());
 
             Assert.Equal(new[] { Path.Combine("64bit", "Native64.dll"), "LarkspurClient.exe", "LarkspurClient.exe.config" }, Listing(task.DistFolder));
+        }
+
+        [Fact]
+        public void SignInfoTaskAddsTheBrandCertificateToThePersonalStore()
+        {
+            // The SHA-1 fingerprint that openssl gives for the example's certificate.
+            const string thumbprint = "337FC22B85B585AC3C3ECEB9F9A9030F3080E4CF";
+            using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.RemoveRange(store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false));
+            }
+            var task = Create<SignInfoTask>();
+
+            Assert.True(task.Execute());
+
+            Assert.Equal(thumbprint, task.Thumbprint);
+            Assert.Equal(Path.Combine("..", "..", "branding", "BRABERIA", "installer-win", "signing", "Cert_export.pfx"), task.CertPath);
+            using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadOnly);
+                Assert.Single(store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false));
+            }
         }
     }
 }
