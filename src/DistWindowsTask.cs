@@ -33,8 +33,8 @@ namespace BelnoZo.BuildTasks
         {
             get
             {
-                yield return "..\\build";
-                yield return "..\\lib\\win32";
+                yield return Path.Combine("..", "build");
+                yield return Path.Combine("..", "lib", "win32");
             }
         }
 

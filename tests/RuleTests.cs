@@ -69,6 +69,22 @@ namespace BelnoZo.BuildTasks.Tests
         }
 
         [Fact]
+        public void DistWindowsTaskKeepsTheLayoutBelowKnownFoldersOnly()
+        {
+            Directory.CreateDirectory(Path.Combine("..", "lib", "win32", "codecs"));
+            File.WriteAllText(Path.Combine("..", "lib", "win32", "codecs", "Codec.dll"), "codec");
+            var task = Create<DistWindowsTask>();
+            task.DistFolder = Path.Combine("..", "..", "dist");
+            task.IncludeFiles = Items("../build/plugins/Plugin.dll", "../lib/win32/codecs/Codec.dll", "../x64/Native64.dll");
+            task.IncludeFiles64 = Items();
+            task.ExcludeFiles = Items();
+
+            Assert.True(task.Execute());
+
+            Assert.Equal(new[] { "Native64.dll", Path.Combine("codecs", "Codec.dll"), Path.Combine("plugins", "Plugin.dll") }, Listing(task.DistFolder));
+        }
+
+        [Fact]
         public void DistWindowsTaskRemovesWhatAnEarlierRunLeft()
         {
             var stale = Path.Combine("..", "..", "dist", "old", "stale.dll");
