@@ -1,5 +1,6 @@
 namespace BelnoZo.BuildTasks
 {
+    using System;
     using Microsoft.Build.Framework;
 
     /// <summary>
@@ -26,7 +27,7 @@ namespace BelnoZo.BuildTasks
         public string ShortVersion { get { return BuildVersion.ToString(3); } }
 
         [Output]
-        public string LongVersion { get { return BuildVersion.ToString(4); } }
+        public string LongVersion { get { return $"{BuildVersion.ToString(3)}.{Math.Max(BuildVersion.Revision, 0)}"; } }
 
         /// <summary>
         /// Revision is the fourth VERSION part, -1 when VERSION has only three parts.

@@ -47,7 +47,7 @@ namespace BelnoZo.BuildTasks
                                         "CONFIGURATION_BUILD_DIR='bin'",
                                         $"APP_NAME='{Settings.AppName}'",
                                         $"APP_WND_HANDLE='{Settings.AppWndHandle}'",
-                                        $"BRABERIA_VERSION='{BuildVersion.ToString(4)}'",
+                                        $"BRABERIA_VERSION='{BuildVersion.ToString(3)}.{Math.Max(BuildVersion.Revision, 0)}'",
                                         $"PRODUCT_BUNDLE_IDENTIFIER_GROUP='{Brand}.SyncStatusFileOverlay.group'",
                                         $"PRODUCT_BUNDLE_IDENTIFIER='{Brand}.SyncStatusFileOverlay'",
                                         $"DISPLAY_NAME='{Settings.AppName}'",

@@ -21,7 +21,7 @@ namespace BelnoZo.BuildTasks
                 { "DISPLAYNAME", Settings.AppBundleName },// because of English language only conformation
                 { "APPWNDHANDLE", Settings.AppWndHandle },
                 { "SHORTVERSION", BuildVersion.ToString(3) },
-                { "LONGVERSION", BuildVersion.ToString(4) }
+                { "LONGVERSION", $"{BuildVersion.ToString(3)}.{Math.Max(BuildVersion.Revision, 0)}" }
             };
 
             var content = File.ReadAllText("Info.plist.tpl");

@@ -40,12 +40,16 @@ namespace BelnoZo.BuildTasks.Tests
         }
 
         [Fact]
-        public void ThreePartVersionHasRivisionMinusOne()
+        public void ThreePartVersionHasRivisionMinusOneAndLongVersionEndingInZero()
         {
             File.WriteAllText(Path.Combine("..", "VERSION"), "3.1.4");
             var task = Create<BrandSettingsTask>();
 
-            Assert.Equal(("3.1.4", "-1"), (task.ShortVersion, task.Rivision));
+            Assert.Equal(("3.1.4", "3.1.4.0", "-1"), (task.ShortVersion, task.LongVersion, task.Rivision));
+            Assert.True(Create<GenerateInfoPlist>().Execute());
+            Assert.Contains("<string>3.1.4.0</string>", File.ReadAllText("Info.plist"));
+            Assert.True(Create<BuildSSFOAppex>().Execute());
+            Assert.Contains(Engine.Messages, m => m.StartsWith("\t=> xcodebuild ") && m.Contains("BRABERIA_VERSION='3.1.4.0'"));
         }
 
         [Fact]
