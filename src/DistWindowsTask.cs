@@ -57,7 +57,7 @@ namespace BelnoZo.BuildTasks
                 if (ExcludeFiles.Any(ef => ef.ItemSpec == Path.GetFileName(file)) || TypesToIgnore.Any(t => Path.GetExtension(file) == t))
                     continue;
 
-                var newFile = (string)null;
+                string newFile;
 
                 // SingleOrDefault throws if a path ever starts with more than one known prefix.
                 var knownPrefix = KnownFolders.SingleOrDefault(kf => file.StartsWith(kf));
