@@ -8,7 +8,7 @@ using Xunit;
 namespace BelnoZo.BuildTasks.Tests
 {
     /// <summary>
-    /// One test a job, each asserting the result that JOBS.md names, on the example's files.
+    /// One test per task, each asserting its result on the example's files.
     /// </summary>
     public class JobTests : ExampleTree
     {
